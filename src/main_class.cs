@@ -47,7 +47,7 @@ namespace InThePit_XNA
         private bool win;
         public bool mid_flag;
         public bool in_range;
-        public bool bigben;
+        public volatile bool bigben;
         /// <summary>
         /// Once set, play_through returns at once and the waiting loops fall through, so the rest
         /// of the game winds down silently.
