@@ -28,9 +28,9 @@ public unsafe class pit
     static List<(string name, Cue cue)> heard = new List<(string, Cue)>();
     static int next;
     /// <summary>
-    /// The last rumble the game sent to a pad, 0 to 65535 a motor.
+    /// Every rumble the game sent to a pad that changed it, left and right motor from 0 to 65535.
     /// </summary>
-    public static volatile int rumble_low, rumble_high;
+    public static List<(int low, int high)> rumbles = new List<(int, int)>();
 
     public static main_class m { get { return (main_class)get_field(game, "game"); } }
 
@@ -154,6 +154,8 @@ public unsafe class pit
         return names;
     }
 
+    public static void skip_heard() { lock (heard) next = heard.Count; }
+
     public static void wait_for(Func<bool> done, string what, int seconds = 30)
     {
         DateTime until = DateTime.Now.AddSeconds(seconds);
@@ -183,7 +185,28 @@ public unsafe class pit
     }
 
     [UnmanagedCallersOnly]
-    static int rumble(IntPtr data, ushort low, ushort high) { rumble_low = low; rumble_high = high; return 0; }
+    static int rumble(IntPtr data, ushort low, ushort high)
+    {
+        lock (rumbles) rumbles.Add((low, high));
+        return 0;
+    }
+
+    public static (int low, int high) last_rumble() { lock (rumbles) return rumbles[rumbles.Count - 1]; }
+
+    /// <summary>
+    /// Hides or shows the game's window, which takes the focus from it or gives it back.
+    /// </summary>
+    public static void show_window(bool shown)
+    {
+        ((delegate* unmanaged<IntPtr, void>)NativeLibrary.GetExport(sdl, shown ? "SDL_ShowWindow" : "SDL_HideWindow"))(game.Window.Handle);
+    }
+
+    public static void detach_pad()
+    {
+        ((delegate* unmanaged<IntPtr, void>)NativeLibrary.GetExport(sdl, "SDL_JoystickClose"))(pads[0]);
+        ((delegate* unmanaged<int, int>)NativeLibrary.GetExport(sdl, "SDL_JoystickDetachVirtual"))(0);
+        pads.RemoveAt(0);
+    }
 
     [UnmanagedCallersOnly]
     static int rumble_triggers(IntPtr data, ushort left, ushort right) { return 0; }
@@ -221,10 +244,12 @@ public unsafe class pit
     }
 
     /// <summary>
-    /// Starts the levels from the main menu and wins each one before level n.
+    /// Starts the levels from the main menu and wins each one before level n. Past level 4 the
+    /// game is set to bought, as only a test may.
     /// </summary>
     public static void reach_level(int n)
     {
+        if (n > 4) Microsoft.Xna.Framework.GamerServices.Guide.SimulateTrialMode = false;
         hear("main_menu");
         press(START);
         for (int k = 1; k < n; k++) { enter_level(k); kill_all(); }
@@ -232,29 +257,37 @@ public unsafe class pit
     }
 
     /// <summary>
+    /// Repeats a step every few milliseconds until the line is heard.
+    /// </summary>
+    public static void follow(string line, Action step)
+    {
+        while (true)
+        {
+            lock (heard) if (heard.FindIndex(next, h => h.name == line) >= 0) break;
+            Assert.False(ended, "the program ended before " + line);
+            step();
+            Thread.Sleep(5);
+        }
+        hear(line);
+    }
+
+    /// <summary>
     /// Steers the player with the stick toward e[0] and bites it, until each line is heard in turn.
     /// </summary>
     public static void chase(params string[] lines)
     {
-        foreach (string line in lines)
+        foreach (string line in lines) follow(line, () =>
         {
-            while (true)
-            {
-                lock (heard) if (heard.FindIndex(next, h => h.name == line) >= 0) break;
-                Assert.False(ended, "the program ended before " + line);
-                sprite_class p = m.player, t = m.e[0];
-                double turn = p.angle(p, t) - p.rot;
-                if (turn > 1) turn -= 2;
-                if (turn < -1) turn += 2;
-                double near = p.distance(p, t);
-                // The stick's dead zone drops values under about 0.24.
-                axis(LEFT_X, Math.Abs(turn) < 0.003 ? 0 : Math.Sign(turn) * (0.3 + 0.7 * Math.Min(1, Math.Abs(turn) * 20)));
-                axis(LEFT_Y, Math.Abs(turn) < 0.05 && near > 2 ? -0.6 : 0);
-                button(A, near < 2.8);
-                Thread.Sleep(5);
-            }
-            hear(line);
-        }
+            sprite_class p = m.player, t = m.e[0];
+            double turn = p.angle(p, t) - p.rot;
+            if (turn > 1) turn -= 2;
+            if (turn < -1) turn += 2;
+            double near = p.distance(p, t);
+            // The stick's dead zone drops values under about 0.24.
+            axis(LEFT_X, Math.Abs(turn) < 0.003 ? 0 : Math.Sign(turn) * (0.3 + 0.7 * Math.Min(1, Math.Abs(turn) * 20)));
+            axis(LEFT_Y, Math.Abs(turn) < 0.05 && near > 2 ? -0.6 : 0);
+            button(A, near < 2.8);
+        });
         axis(LEFT_X, 0);
         axis(LEFT_Y, 0);
         button(A, false);
