@@ -12,7 +12,7 @@ using Xunit;
 public class game_tests : pit
 {
     [Fact]
-    public void start_plays_the_intro_then_repeats_the_main_menu()
+    public void start_plays_the_intro_then_repeats_the_main_menu_and_back_quits()
     {
         if (spawn()) return;
         hear("norlavan");
@@ -22,6 +22,9 @@ public class game_tests : pit
         hear("main_menu", 15);
         // 600 ticks at 60 a second.
         Assert.InRange((DateTime.Now - first).TotalSeconds, 9, 11.5);
+        press(BACK);
+        wait_end();
+        Assert.True(game.finishedflag);
     }
 
     [Fact]
@@ -41,7 +44,7 @@ public class game_tests : pit
     }
 
     [Fact]
-    public void main_menu_start_plays_the_levels_and_back_quits()
+    public void main_menu_start_plays_the_levels_without_the_tutorial()
     {
         if (spawn()) return;
         hear("main_menu");

@@ -17,7 +17,7 @@ using Xunit;
 public unsafe class pit
 {
     //Pad buttons and axes, as SDL numbers them for a game controller.
-    public const int A = 0, B = 1, X = 2, Y = 3, BACK = 4, START = 6, LEFT_STICK = 7, RIGHT_STICK = 8,
+    public const int A = 0, Y = 3, BACK = 4, START = 6, LEFT_STICK = 7, RIGHT_STICK = 8,
         LEFT_SHOULDER = 9, RIGHT_SHOULDER = 10, LEFT_X = 0, LEFT_Y = 1;
 
     static bool in_game;
