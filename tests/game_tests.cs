@@ -71,6 +71,7 @@ public class game_tests : pit
         wait_for(() => m.tutorial_running, "the tutorial");
         chase("tutorial3", "tutorial4", "tutorial5");
         hear("L1");
+        Assert.Equal(GamerPresenceMode.Level, Gamer.SignedInGamers[PlayerIndex.One].Presence.PresenceMode);
     }
 
     [Fact]
