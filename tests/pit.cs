@@ -170,14 +170,13 @@ public unsafe class pit
 
     public static void attach_pad()
     {
-        // version 1, type 1 (game controller), 6 axes, 15 buttons, then the masks.
-        ushort* head = stackalloc ushort[12];
-        head[0] = 1; head[1] = 1; head[2] = 6; head[3] = 15;
+        // SDL_VirtualJoystickDesc: version 1, type 1 (game controller), 6 axes, 15 buttons, then
+        // zeros to the name and the callbacks.
         byte* d = stackalloc byte[24 + 8 * sizeof(IntPtr)];
-        for (int i = 0; i < 24; i++) d[i] = ((byte*)head)[i];
+        ushort* head = (ushort*)d;
+        head[0] = 1; head[1] = 1; head[2] = 6; head[3] = 15;
         IntPtr* f = (IntPtr*)(d + 24);
         f[0] = Marshal.StringToHGlobalAnsi("pad");
-        f[1] = f[2] = f[3] = f[6] = f[7] = IntPtr.Zero;
         f[4] = (IntPtr)(delegate* unmanaged<IntPtr, ushort, ushort, int>)&rumble;
         f[5] = (IntPtr)(delegate* unmanaged<IntPtr, ushort, ushort, int>)&rumble_triggers;
         int index = ((delegate* unmanaged<byte*, int>)NativeLibrary.GetExport(sdl, "SDL_JoystickAttachVirtualEx"))(d);
@@ -190,6 +189,10 @@ public unsafe class pit
         lock (rumbles) rumbles.Add((low, high));
         return 0;
     }
+
+    // MonoGame counts a rumble as sent only when the triggers' rumble succeeds too.
+    [UnmanagedCallersOnly]
+    static int rumble_triggers(IntPtr data, ushort left, ushort right) { return 0; }
 
     public static (int low, int high) last_rumble() { lock (rumbles) return rumbles[rumbles.Count - 1]; }
 
@@ -207,9 +210,6 @@ public unsafe class pit
         ((delegate* unmanaged<int, int>)NativeLibrary.GetExport(sdl, "SDL_JoystickDetachVirtual"))(0);
         pads.RemoveAt(0);
     }
-
-    [UnmanagedCallersOnly]
-    static int rumble_triggers(IntPtr data, ushort left, ushort right) { return 0; }
 
     public static void button(int b, bool down, int pad = 0)
     {
