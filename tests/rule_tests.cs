@@ -14,8 +14,7 @@ public class rule_tests : pit
     {
         if (spawn()) return;
         reach_level(1);
-        sprite_class a = m.center, player = m.player;
-        sprite_class b = new sprite_class(0, m);
+        sprite_class a = new sprite_class(0, m), b = new sprite_class(0, m), player = m.player;
         a.x = 101;
         Assert.Equal(-0.5, a.angle(a, b), 6);
         a.x = 0;
@@ -27,7 +26,6 @@ public class rule_tests : pit
         Assert.Equal(0.2, a.angle_diff(-0.9, 0.9), 6);
         Assert.Equal(0.5, a.angle_diff(-1, 0.5), 6);
         Assert.Equal(1, a.angle_diff(0, 1), 6);
-        a.y = 0;
 
         // Facing out past the wall: pushed back in, still facing out.
         player.rot = 0;
