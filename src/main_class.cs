@@ -127,8 +127,10 @@ namespace InThePit_XNA
             // Only the upper end is clipped. Values above 1 are reduced to full strength.
             if (r > 1){ r = 1; }
 
-            //It frequently fails to actually change the feedback, so this hack...
-            while (!GamePad.SetVibration(player_index, (float)l, (float)r)) {}
+            //It frequently fails to actually change the feedback, so this hack... retries while
+            //the pad is connected, as a lost pad never takes it.
+            while (!GamePad.SetVibration(player_index, (float)l, (float)r)
+                && GamePad.GetState(player_index).IsConnected) {}
         }
         
         //Kill vibration.
@@ -242,9 +244,10 @@ namespace InThePit_XNA
                 {
                     sound.Stop(AudioStopOptions.Immediate);
                 }
-                // Waits for Start to be released so the press that skipped this line doesn't also
-                // skip the next one or trigger a pause.
-                while (control.Buttons.Start == ButtonState.Pressed) { update_control(); }
+                // Waits for Start and Back to be released so the press that skipped this line
+                // doesn't also skip the next one, trigger a pause or quit.
+                while (control.Buttons.Start == ButtonState.Pressed
+                    || control.Buttons.Back == ButtonState.Pressed) { update_control(); }
             }
         }
         
@@ -306,9 +309,10 @@ namespace InThePit_XNA
         //Wait for the bigben flag.
         private void bigben_wait()
         {
-            // Spins until the other thread marks a new tick, then consumes the flag, so each
-            // caller loop runs at most once per tick. Exiting also releases the wait.
-            while (!bigben && !exitflag) { }
+            // Waits, looking every millisecond rather than holding a whole core, until the other
+            // thread marks a new tick, then consumes the flag, so each caller loop runs at most
+            // once per tick. Exiting also releases the wait.
+            while (!bigben && !exitflag) { System.Threading.Thread.Sleep(1); }
             bigben = false;
         }
         
@@ -397,7 +401,7 @@ namespace InThePit_XNA
             hours = total_time / FRAMERATE;
             minutes = total_time % FRAMERATE;
             
-            if (hours > FRAMERATE) { play_through(bank_enum.bank_time, "hour"); }
+            if (hours >= FRAMERATE) { play_through(bank_enum.bank_time, "hour"); }
             else
             {
                 if (hours > 0)

@@ -47,8 +47,8 @@ namespace InThePit_XNA
             // reload the cue if it has stopped
             if (cue.IsStopped) load_sound();
 
-            // play the sound
-            cue.Play();
+            // play the sound, unless it is already playing (or was resumed by unmute above)
+            if (!cue.IsPlaying) cue.Play();
         }
 
         // immediately stops the sound (no transition period)

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Threading;
+using System.Threading.Tasks;
 using InThePit_XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -19,9 +21,13 @@ public class game_tests : pit
         hear("title");
         hear("main_menu");
         DateTime first = DateTime.Now;
+        TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
         hear("main_menu", 15);
         // 600 ticks at 60 a second.
-        Assert.InRange((DateTime.Now - first).TotalSeconds, 9, 11.5);
+        double waited = (DateTime.Now - first).TotalSeconds;
+        Assert.InRange(waited, 9, 11.5);
+        // Waiting for the ticks holds no whole core.
+        Assert.InRange((Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalSeconds, 0, waited / 2);
         press(BACK);
         wait_end();
         Assert.True(game.finishedflag);
@@ -187,7 +193,13 @@ public class game_tests : pit
         button(BACK, true);
         wait_for(() => line.IsStopped, "title to stop", 1);
         Assert.True((DateTime.Now - begun).TotalSeconds < 0.2);
-        wait_end();
+        // The Back that cut the line short does not quit from the menu.
+        Thread.Sleep(400);
+        Assert.Empty(heard_since());
+        button(BACK, false);
+        hear("main_menu");
+        Thread.Sleep(400);
+        Assert.False(game.finishedflag);
     }
 
     [Fact]
@@ -249,6 +261,10 @@ public class game_tests : pit
         wait_for(() => last_rumble() == (0, 65535), "the rumble of a victim in reach");
         player.y = -105;
         wait_for(() => last_rumble().low == 65535, "the wall's push");
+        // A hit as the pad is lost does not wait for the pad to come back.
+        detach_pad();
+        hear("pause");
+        Assert.True(Task.Run(m.control_hit).Wait(2000));
     }
 
     [Fact]
@@ -267,6 +283,17 @@ public class game_tests : pit
         Vector3 forward = m.listener.Forward;
         Assert.Equal(Math.Sin(player.rot * Math.PI), forward.X, 3);
         Assert.Equal(-Math.Cos(player.rot * Math.PI), forward.Z, 3);
+
+        // A sound played again while it plays, or after a mute, stays one sound that stop ends.
+        sound roar = (sound)get_field(player, "scared_sfx");
+        roar.play();
+        var wave = (SoundEffectInstance)get_field(get_field(get_field(roar, "cue"), "_curSound"), "_wave");
+        roar.play();
+        roar.mute();
+        roar.play();
+        Assert.Equal(SoundState.Playing, wave.State);
+        roar.stop();
+        Assert.Equal(SoundState.Stopped, wave.State);
     }
 
     [Fact]

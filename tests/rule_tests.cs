@@ -99,8 +99,7 @@ public class rule_tests : pit
             (60 * 121, "2 minutes 1_second"),
             (60 * 15, "15 seconds"),
             (60 * 40, "40 seconds"),
-            (216060, "60 minutes 1_second"),
-            (60 * 3660, "hour"),
+            (216060, "hour"),
             (59, ""),
         };
         foreach (var (ticks, words) in said)
