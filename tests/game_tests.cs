@@ -264,7 +264,8 @@ public class game_tests : pit
         // A hit as the pad is lost does not wait for the pad to come back.
         detach_pad();
         hear("pause");
-        Assert.True(Task.Run(m.control_hit).Wait(2000));
+        Task hit = Task.Run(m.control_hit);
+        wait_for(() => hit.IsCompleted, "the hit to end", 2);
     }
 
     [Fact]
