@@ -127,10 +127,10 @@ namespace InThePit_XNA
             // Only the upper end is clipped. Values above 1 are reduced to full strength.
             if (r > 1){ r = 1; }
 
-            //It frequently fails to actually change the feedback, so this hack... retries while
-            //the pad is connected, as a lost pad never takes it.
+            //It frequently fails to actually change the feedback, so this hack... retries once a
+            //tick while the pad is connected, as a lost pad never takes it.
             while (!GamePad.SetVibration(player_index, (float)l, (float)r)
-                && GamePad.GetState(player_index).IsConnected) {}
+                && GamePad.GetState(player_index).IsConnected) { bigben_wait(); }
         }
         
         //Kill vibration.
@@ -247,7 +247,8 @@ namespace InThePit_XNA
                 // Waits for Start and Back to be released so the press that skipped this line
                 // doesn't also skip the next one, trigger a pause or quit.
                 while (control.Buttons.Start == ButtonState.Pressed
-                    || control.Buttons.Back == ButtonState.Pressed) { update_control(); }
+                    || control.Buttons.Back == ButtonState.Pressed) { bigben_wait(); update_control(); }
+                bigben_wait();
             }
         }
         
@@ -517,7 +518,7 @@ namespace InThePit_XNA
             int big_ben = 1;
             // Waits out the Start press that caused the pause, so it doesn't resume the game right
             // away.
-            while(control.Buttons.Start == ButtonState.Pressed) { update_control(); }
+            while(control.Buttons.Start == ButtonState.Pressed) { bigben_wait(); update_control(); }
             sound = soundbank[9].GetCue("pause");
             sound.Play();
             
@@ -547,7 +548,7 @@ namespace InThePit_XNA
                     stop = true; 
                 }
                 
-                while (control.Buttons.Start == ButtonState.Pressed) { update_control(); }
+                while (control.Buttons.Start == ButtonState.Pressed) { bigben_wait(); update_control(); }
                 
                 bigben_wait();
                 big_ben++;
@@ -764,6 +765,7 @@ namespace InThePit_XNA
                 // Y speaks the hint before the retry.
                 if (control.Buttons.Y == ButtonState.Pressed) { play_hint(level); }
                 else if(control.Buttons.Back == ButtonState.Pressed) { shutdown(); }
+                bigben_wait();
             }
         }
         
@@ -811,7 +813,7 @@ namespace InThePit_XNA
             
             // Waits for Start to be released so the press doesn't carry into the first level as a
             // pause.
-            while (control.Buttons.Start == ButtonState.Pressed) { update_control(); }
+            while (control.Buttons.Start == ButtonState.Pressed) { bigben_wait(); update_control(); }
         }
         
         //Prints the external buy game.
@@ -833,6 +835,7 @@ namespace InThePit_XNA
                 else if(control.Buttons.Back == ButtonState.Pressed) { shutdown(); }
                 //Ugh. Damn UI, thread confusion.
                 while (!parent.IsActive);
+                bigben_wait();
             }
         }
         

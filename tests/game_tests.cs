@@ -18,10 +18,15 @@ public class game_tests : pit
     {
         if (spawn()) return;
         hear("norlavan");
-        hear("title");
-        hear("main_menu");
         DateTime first = DateTime.Now;
         TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+        hear("title");
+        hear("main_menu");
+        // A line is waited out a tick at a time, as the menu is, and holds no whole core.
+        double line = (DateTime.Now - first).TotalSeconds;
+        Assert.InRange((Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalSeconds, 0, line * 3 / 4);
+        first = DateTime.Now;
+        cpu = Process.GetCurrentProcess().TotalProcessorTime;
         hear("main_menu", 15);
         // 600 ticks at 60 a second.
         double waited = (DateTime.Now - first).TotalSeconds;
@@ -162,8 +167,9 @@ public class game_tests : pit
         hear("pause");
         press(Y);
         hear("controls");
-        hear("wallhit");
+        // The pad is lost as a line plays.
         detach_pad();
+        hear("wallhit");
         hear("pause");
         attach_pad();
         Thread.Sleep(200);
@@ -249,7 +255,7 @@ public class game_tests : pit
         press(START);
         enter_level(1);
         sprite_class player = m.player;
-        m.e[0].hurt_player();
+        between_ticks(m.e[0].hurt_player);
         Assert.Equal((65535, 65535), last_rumble());
         // After 30 ticks the grace left drives the left motor.
         wait_for(() => last_rumble().high == 0, "the hit to pass", 2);
@@ -261,11 +267,19 @@ public class game_tests : pit
         wait_for(() => last_rumble() == (0, 65535), "the rumble of a victim in reach");
         player.y = -105;
         wait_for(() => last_rumble().low == 65535, "the wall's push");
-        // A hit as the pad is lost does not wait for the pad to come back.
-        detach_pad();
+        // A change of rumble as the pad is lost waits a tick between tries while the game has not
+        // yet seen the loss (its update held here), and ends once it has.
+        Task change = null;
+        between_ticks(() =>
+        {
+            detach_pad();
+            TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+            change = Task.Run(() => m.set_feedback(0.5, 0.5));
+            Thread.Sleep(300);
+            Assert.InRange((Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalSeconds, 0, 0.15);
+        });
         hear("pause");
-        Task hit = Task.Run(m.control_hit);
-        wait_for(() => hit.IsCompleted, "the hit to end", 2);
+        wait_for(() => change.IsCompleted, "the change to end", 2);
     }
 
     [Fact]

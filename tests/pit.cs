@@ -166,6 +166,14 @@ public unsafe class pit
         }
     }
 
+    /// <summary>
+    /// Runs a step while the game's update is held, so that no tick runs during it.
+    /// </summary>
+    public static void between_ticks(Action step)
+    {
+        lock (get_field(get_field(game, "audioEngine"), "UpdateLock")) { Thread.Sleep(50); step(); }
+    }
+
     public static void wait_end() { wait_for(() => ended, "the program to end"); }
 
     public static void attach_pad()
