@@ -385,41 +385,40 @@ namespace InThePit_XNA
         //Say the time
         private void tally_time()
         {
-            int hours, minutes;
+            int minutes, seconds;
             
             if (exitflag){ return; }
-            hours = 0;
             minutes = 0;
+            seconds = 0;
             
             play_through(bank_enum.bank_time, "total_time");
             
             // Converts ticks to whole seconds. For example, 5000 ticks gives 83.
             total_time/=FRAMERATE;
             
-            // The two values split the seconds by 60, and the cues spoken for them are "minutes"
-            // and "seconds". 83 seconds gives 1 and 23, which plays "1_minute", then "20", "3",
-            // "seconds".
-            hours = total_time / FRAMERATE;
-            minutes = total_time % FRAMERATE;
+            // The seconds split into minutes and seconds. 83 seconds gives 1 and 23, which plays
+            // "1_minute", then "20", "3", "seconds".
+            minutes = total_time / FRAMERATE;
+            seconds = total_time % FRAMERATE;
             
-            if (hours >= FRAMERATE) { play_through(bank_enum.bank_time, "hour"); }
+            if (minutes >= FRAMERATE) { play_through(bank_enum.bank_time, "hour"); }
             else
             {
-                if (hours > 0)
-                {
-                    if (hours == 1) { play_through(bank_enum.bank_time, "1_minute"); }
-                    else
-                    {
-                        say_number(hours);
-                        play_through(bank_enum.bank_time, "minutes");
-                    }
-                }
                 if (minutes > 0)
                 {
-                    if (minutes == 1) { play_through(bank_enum.bank_time, "1_second"); }
+                    if (minutes == 1) { play_through(bank_enum.bank_time, "1_minute"); }
                     else
                     {
                         say_number(minutes);
+                        play_through(bank_enum.bank_time, "minutes");
+                    }
+                }
+                if (seconds > 0)
+                {
+                    if (seconds == 1) { play_through(bank_enum.bank_time, "1_second"); }
+                    else
+                    {
+                        say_number(seconds);
                         play_through(bank_enum.bank_time, "seconds");
                     }
                 }
