@@ -1110,11 +1110,11 @@ namespace InThePit_XNA
 
             if (distance(parent.player, parent.center) > 100)//hit the wall, fix vector
             {
-                double thebal = angle(parent.player, parent.center);
+                double bearing = angle(parent.player, parent.center);
                 // If the heading points more than 90 degrees away from the center, the player is
                 // turned outward and wallpush is negative. Otherwise the player is turned inward
                 // and wallpush is positive. Its size is the overshoot past radius 100.
-                if (Math.Abs(angle_diff(thebal, rot)) > 0.5)//run away
+                if (Math.Abs(angle_diff(bearing, rot)) > 0.5)//run away
                 {
                     parent.wallpush = -(distance(parent.player, parent.center) - 100);
                     rot = angle(parent.center, parent.player);
@@ -1160,10 +1160,10 @@ namespace InThePit_XNA
             if (parent.tutorial_running)
             {
 
-                double thebal = angle(parent.player, parent.e[0]);
+                double bearing = angle(parent.player, parent.e[0]);
                 // In the tutorial, hp is used as a pointing flag: 2 means facing within 18 degrees
                 // of e[0], with a beep, and 1 means not.
-                if (Math.Abs(angle_diff(thebal, rot)) < 0.1) //toward the vicim
+                if (Math.Abs(angle_diff(bearing, rot)) < 0.1) //toward the vicim
                 {
                     heart_sfx.unmute();
                     hp = 2;
