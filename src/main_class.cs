@@ -458,8 +458,8 @@ namespace InThePit_XNA
             play_through(bank_enum.bank_root, "wallhit");
             
             //Move through the tutorial assests, showing how they work.
-            int level = 2;
-            while (level > 0)
+            int stage = 2;
+            while (stage > 0)
             {
                 update_control();
                 // Losing window focus or the controller pauses the tutorial.
@@ -474,18 +474,18 @@ namespace InThePit_XNA
                 player.move_player();
                 e[0].update();
                 // Killing the enemy ends the tutorial from any stage.
-                if (!e[0].is_alive()){ level = 0; }
-                if (player.hp == 2 && level == 2)
+                if (!e[0].is_alive()){ stage = 0; }
+                if (player.hp == 2 && stage == 2)
                 {
                     play_through(bank_enum.bank_tutorial, "tutorial3");
                     play_through(bank_enum.bank_root, "wallhit");
-                    level = 3;
+                    stage = 3;
                 }
-                else if (rvibe > 0 && level == 3)
+                else if (rvibe > 0 && stage == 3)
                 {
                     play_through(bank_enum.bank_tutorial, "tutorial4");
                     play_through(bank_enum.bank_root, "wallhit");
-                    level = 4;
+                    stage = 4;
                 }
                 // Keeps the loop to one pass per tick.
                 bigben_wait();
