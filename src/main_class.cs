@@ -27,7 +27,8 @@ namespace InThePit_XNA
         public sprite_class center;
         public sprite_class[] e = new sprite_class[2];
         /// <summary>
-        /// Public tuning value, read outside this file.
+        /// The nearest sprite's distance this tick: each sprite's set_position lowers it, and
+        /// move_player reads it for the rumble and then resets it.
         /// </summary>
         public double mindist = 100;
         
