@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
 /// <summary>
-/// One test a job of ../shared/jobs.md, each through the running game.
+/// One test a job of the game, each through the running game.
 /// </summary>
 public class game_tests : pit
 {
