@@ -46,6 +46,8 @@ public class game_tests : pit
         hear("main_menu");
         press(A, 1);
         hear("tutorial2");
+        // Turned away from the victim, so no tutorial line plays for the Back below to cut short.
+        m.player.rot = 0;
         wait_for(() => m.tutorial_running, "the tutorial");
         press(BACK, 0);
         Thread.Sleep(500);
